@@ -127,7 +127,7 @@ public partial class LoginPage : ContentPage
             Grid.SetColumnSpan(loginButton, 2);
             loginButton.HorizontalOptions = LayoutOptions.Center;
             var client = new RestClient();
-            var request = new RestRequest("https://auth.example/token", Method.Post);
+            var request = new RestRequest(Communications.BaseUrl + "/token", Method.Post);
             request.AddHeader("ContentType", "application/x-www-form-urlencoded");
             request.AddHeader("Content-Type", "text/plain");
             // In the email only "@" and "+" are percent-encoded, while the password is fully

@@ -6,16 +6,22 @@ using EvveLin.Models;
 using Newtonsoft.Json;
 using Microsoft.Maui.Controls;
 using Preferences = Microsoft.Maui.Storage.Preferences;
+using SecureStorage = Microsoft.Maui.Storage.SecureStorage;
 using System.Net;
 
 namespace EvveLin.Services
 {
     public static class Communications
     {
+        /// <summary>
+        /// The backend's address; every request, the token included, goes to it.
+        /// </summary>
+        public static string BaseUrl { get; set; } = "https://backend.example";
+
         public static async Task<bool> getSites(string token)
         {
             var client = new RestClient();
-            var request = new RestRequest("https://backend.example/api/sites", Method.Get);
+            var request = new RestRequest(BaseUrl + "/api/sites", Method.Get);
 
             request.AddHeader("Authorization", "Bearer " + token);
             request.AddHeader("Cookie", "<SESSION_COOKIE>");
@@ -35,7 +41,7 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                await ResignIn();
+                if (!await ResignIn()) return false;
                 token = Preferences.Get("token", "");
                 return await getSites(token);
             }
@@ -46,7 +52,7 @@ namespace EvveLin.Services
         public static async Task<bool?> getButtons(string token, int siteId)
         {
             var client = new RestClient();
-            var request = new RestRequest("https://backend.example/api/buttons", Method.Post);
+            var request = new RestRequest(BaseUrl + "/api/buttons", Method.Post);
             request.AddHeader("Content-Type", "application/json");
             request.AddHeader("Authorization", "Bearer " + token);
             string body = " { \"siteId\": " + siteId + "}";
@@ -70,7 +76,7 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                await ResignIn();
+                if (!await ResignIn()) return false;
                 token = Preferences.Get("token", "");
                 return await getButtons(token, siteId);
             }
@@ -80,7 +86,7 @@ namespace EvveLin.Services
         public static async Task<KeyValuePair<bool, dynamic>> openGate(string token, int buttonId, double latitude = 0, double longitude = 0)
         {
             var client = new RestClient();
-            var request = new RestRequest("https://backend.example/api/button", Method.Post);
+            var request = new RestRequest(BaseUrl + "/api/button", Method.Post);
             request.AddHeader("Authorization", "Bearer " + token);
             request.AddHeader("Content-Type", "application/json");
             string guid = Preferences.Get("guid", "");
@@ -95,7 +101,7 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                await ResignIn();
+                if (!await ResignIn()) return new KeyValuePair<bool, dynamic>(false, null);
                 token = Preferences.Get("token", "");
                 return await openGate(token, buttonId, latitude, longitude);
             }
@@ -106,7 +112,7 @@ namespace EvveLin.Services
         public static async Task<KeyValuePair<bool, dynamic>> qrAccessRequest(string token, string tile, double latitude = 0, double longitude = 0)
         {
             var client = new RestClient();
-            var request = new RestRequest("https://backend.example/api/scan", Method.Post);
+            var request = new RestRequest(BaseUrl + "/api/scan", Method.Post);
             string guid = Preferences.Get("guid", "");
             var body = "{ \"tileQr\": " + JsonConvert.ToString(tile) + ", \"memberLat\": " + latitude + ", \"memberLng\": " + longitude + ", \"guid\": " + JsonConvert.ToString(guid) + " }";
             request.AddStringBody(body, DataFormat.Json);
@@ -121,7 +127,7 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                await ResignIn();
+                if (!await ResignIn()) return new KeyValuePair<bool, dynamic>(false, null);
                 token = Preferences.Get("token", "");
                 return await qrAccessRequest(token, tile, latitude, longitude);
             }
@@ -132,7 +138,7 @@ namespace EvveLin.Services
         public static async Task getBranding(string token)
         {
             var client = new RestClient();
-            var request = new RestRequest("https://backend.example/api/brand", Method.Get);
+            var request = new RestRequest(BaseUrl + "/api/brand", Method.Get);
             request.AddHeader("Authorization", "Bearer " + token);
 
             var response = await client.ExecuteAsync(request);
@@ -174,7 +180,7 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                await ResignIn();
+                if (!await ResignIn()) return;
                 token = Preferences.Get("token", "");
                 await getBranding(token);
                 return;
@@ -192,7 +198,7 @@ namespace EvveLin.Services
         public static async Task<bool> getBusinesses(string email)
         {
             var client = new RestClient();
-            var request = new RestRequest("https://backend.example/api/businesses", Method.Post);
+            var request = new RestRequest(BaseUrl + "/api/businesses", Method.Post);
             request.AddHeader("Content-Type", "application/json");
             var body = " { \"email\": " + JsonConvert.ToString(email) + ",\"client_secret\":\"<CLIENT_SECRET>\" }";
             request.AddStringBody(body, DataFormat.Json);
@@ -219,7 +225,7 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                await ResignIn();
+                if (!await ResignIn()) return false;
                 return await getBusinesses(email);
             }
             else
@@ -228,7 +234,7 @@ namespace EvveLin.Services
         public static async Task<System.Collections.Generic.List<Models.Reminder>> GetReminders(string token, int siteId)
         {
             var client = new RestClient();
-            var request = new RestRequest("https://backend.example/api/reminders", Method.Post);
+            var request = new RestRequest(BaseUrl + "/api/reminders", Method.Post);
             request.AddHeader("Content-Type", "application/json");
             request.AddHeader("Authorization", "Bearer " + token);
             string body = " { \"siteId\": " + siteId.ToString() + " }";
@@ -250,7 +256,7 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                await ResignIn();
+                if (!await ResignIn()) return null;
                 token = Preferences.Get("token", "");
                 return await GetReminders(token, siteId);
             }
@@ -260,7 +266,7 @@ namespace EvveLin.Services
         public static async Task<QRType> GetQRType(string token, string qrcode, string appid)
         {
             var client = new RestClient();
-            var request = new RestRequest("https://backend.example/api/qrtype", Method.Post);
+            var request = new RestRequest(BaseUrl + "/api/qrtype", Method.Post);
             request.AddHeader("Authorization", "Bearer " + token);
             string body = " { \"qr\": " + JsonConvert.ToString(qrcode) + ", \"device_key\":" + JsonConvert.ToString(appid) + "}";
             request.AddStringBody(body, DataFormat.Json);
@@ -273,7 +279,7 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                await ResignIn();
+                if (!await ResignIn()) return null;
                 token = Preferences.Get("token", "");
                 return await GetQRType(token, qrcode, appid);
             }
@@ -283,7 +289,7 @@ namespace EvveLin.Services
         public static async Task<bool> RefreshDevice(string token, string qrcode)
         {
             var client = new RestClient();
-            var request = new RestRequest("https://backend.example/api/refreshdevicekey", Method.Post);
+            var request = new RestRequest(BaseUrl + "/api/refreshdevicekey", Method.Post);
             request.AddHeader("Authorization", "Bearer " + token);
             string body = " { \"qr\": " + JsonConvert.ToString(qrcode) + "}";
             request.AddStringBody(body, DataFormat.Json);
@@ -295,7 +301,7 @@ namespace EvveLin.Services
         public static async Task<Member> GetMember(string token)
         {
             var client = new RestClient();
-            var request = new RestRequest("https://backend.example/api/member", Method.Get);
+            var request = new RestRequest(BaseUrl + "/api/member", Method.Get);
             request.AddHeader("Authorization", "Bearer " + token);
 
             var response = await client.ExecuteAsync(request);
@@ -307,7 +313,7 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                await ResignIn();
+                if (!await ResignIn()) return null;
                 token = Preferences.Get("token", "");
                 return await GetMember(token);
             }
@@ -317,7 +323,7 @@ namespace EvveLin.Services
         public static async Task<System.Collections.Generic.List<DalvetecTask>> GetSiteTasks(string token, int siteId)
         {
             var client = new RestClient();
-            var request = new RestRequest("https://backend.example/api/tasks", Method.Post);
+            var request = new RestRequest(BaseUrl + "/api/tasks", Method.Post);
             request.AddHeader("Content-Type", "application/json");
             request.AddHeader("Authorization", "Bearer " + token);
             string body = " { \"siteId\": \"" + siteId.ToString() + "\" }";
@@ -333,7 +339,7 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                await ResignIn();
+                if (!await ResignIn()) return null;
                 token = Preferences.Get("token", "");
                 return await GetSiteTasks(token, siteId);
             }
@@ -344,7 +350,7 @@ namespace EvveLin.Services
         public static async Task<System.Collections.Generic.List<DalvetecTask>> GetMyTasks(string token)
         {
             var client = new RestClient();
-            var request = new RestRequest("https://backend.example/api/MyTasks", Method.Get);
+            var request = new RestRequest(BaseUrl + "/api/MyTasks", Method.Get);
             request.AddHeader("Authorization", "Bearer " + token);
 
             var response = await client.ExecuteAsync(request);
@@ -356,7 +362,7 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                await ResignIn();
+                if (!await ResignIn()) return null;
                 token = Preferences.Get("token", "");
                 return await GetMyTasks(token);
             }
@@ -367,7 +373,7 @@ namespace EvveLin.Services
         public static async Task<System.Collections.Generic.List<Accesses>> GetRecentAccesses(string token)
         {
             var client = new RestClient();
-            var request = new RestRequest("https://backend.example/api/accesses", Method.Get);
+            var request = new RestRequest(BaseUrl + "/api/accesses", Method.Get);
             request.AddHeader("Authorization", "Bearer " + token);
 
             var response = await client.ExecuteAsync(request);
@@ -379,7 +385,7 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                await ResignIn();
+                if (!await ResignIn()) return null;
                 token = Preferences.Get("token", "");
                 return await GetRecentAccesses(token);
             }
@@ -390,7 +396,7 @@ namespace EvveLin.Services
         public static async Task ForgotPassword(string email, int businessId)
         {
             var client = new RestClient();
-            var request = new RestRequest("https://backend.example/api/forgotpassword", Method.Post);
+            var request = new RestRequest(BaseUrl + "/api/forgotpassword", Method.Post);
             request.AddHeader("Content-Type", "application/json");
             var body = " { \"email\": " + JsonConvert.ToString(email) + ",\"businessId\":" + businessId + " }";
             request.AddStringBody(body, DataFormat.Json);
@@ -401,7 +407,7 @@ namespace EvveLin.Services
         public static async Task<KeyValuePair<bool, string>> RenewPassword(string token, string oldpass, string newpass, string confirmpass)
         {
             var client = new RestClient();
-            var request = new RestRequest("https://backend.example/api/Account/ChangePassword", Method.Post);
+            var request = new RestRequest(BaseUrl + "/api/Account/ChangePassword", Method.Post);
             request.AddHeader("Content-Type", "application/json");
             request.AddHeader("Authorization", "Bearer " + token);
             var body = " { \"OldPassword\": " + JsonConvert.ToString(oldpass) + ", \"NewPassword\":" + JsonConvert.ToString(newpass) + ",\"ConfirmPassword\":" + JsonConvert.ToString(confirmpass) + " }";
@@ -422,7 +428,7 @@ namespace EvveLin.Services
         public static async Task<System.Collections.Generic.List<TaskTemplate>> GetTaskTemplates(string token)
         {
             var client = new RestClient();
-            var request = new RestRequest("https://backend.example/api/tasktemplates", Method.Get);
+            var request = new RestRequest(BaseUrl + "/api/tasktemplates", Method.Get);
             request.AddHeader("Authorization", "Bearer " + token);
 
             var response = await client.ExecuteAsync(request);
@@ -434,7 +440,7 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                await ResignIn();
+                if (!await ResignIn()) return null;
                 token = Preferences.Get("token", "");
                 return await GetTaskTemplates(token);
             }
@@ -445,7 +451,7 @@ namespace EvveLin.Services
         public static async Task<System.Collections.Generic.List<TaskTemplateSchedule>> GetTaskTemplateSchedules(string token, int taskTemplate)
         {
             var client = new RestClient();
-            var request = new RestRequest("https://backend.example/api/tasktemplateschedules", Method.Post);
+            var request = new RestRequest(BaseUrl + "/api/tasktemplateschedules", Method.Post);
             request.AddHeader("Authorization", "Bearer " + token);
             string body = " { \"taskTemplateId\": \"" + taskTemplate.ToString() + "\" }";
 
@@ -460,7 +466,7 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                await ResignIn();
+                if (!await ResignIn()) return null;
                 token = Preferences.Get("token", "");
                 return await GetTaskTemplateSchedules(token, taskTemplate);
             }
@@ -470,7 +476,7 @@ namespace EvveLin.Services
         public static async Task<KeyValuePair<bool, string>> CreateTaskType(string token, int siteId, int taskTemplateId, string qr, string name, double latitude, double longitude, System.Collections.Generic.List<int> scheduleIds, System.Collections.Generic.List<int> employeeGroupIds)
         {
             var client = new RestClient();
-            var request = new RestRequest("https://backend.example/api/tasktype", Method.Post);
+            var request = new RestRequest(BaseUrl + "/api/tasktype", Method.Post);
             request.AddHeader("Authorization", "Bearer " + token);
             CreateTaskType task = new CreateTaskType(siteId, taskTemplateId, qr, name, latitude, longitude, scheduleIds, employeeGroupIds);
             request.AddJsonBody(task);
@@ -489,7 +495,7 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                await ResignIn();
+                if (!await ResignIn()) return new KeyValuePair<bool, string>(false, "Could not add the task, please try again later.");
                 token = Preferences.Get("token", "");
                 return await CreateTaskType(token, siteId, taskTemplateId, qr, name, latitude, longitude, scheduleIds, employeeGroupIds);
             }
@@ -499,7 +505,7 @@ namespace EvveLin.Services
         public static async Task<System.Collections.Generic.List<TaskTypes>> GetTaskTypes(string token, int siteId)
         {
             var client = new RestClient();
-            var request = new RestRequest("https://backend.example/api/tasktypes", Method.Post);
+            var request = new RestRequest(BaseUrl + "/api/tasktypes", Method.Post);
             request.AddHeader("Authorization", "Bearer " + token);
             string body = " { \"siteId\": \"" + siteId.ToString() + "\" }";
             request.AddStringBody(body, DataFormat.Json);
@@ -513,7 +519,7 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                await ResignIn();
+                if (!await ResignIn()) return null;
                 token = Preferences.Get("token", "");
                 return await GetTaskTypes(token, siteId);
             }
@@ -523,7 +529,7 @@ namespace EvveLin.Services
         public static async Task<BuildingStates> GetBuildingStates(string token, int siteId)
         {
             var client = new RestClient();
-            var request = new RestRequest("https://backend.example/api/building/" + siteId.ToString(), Method.Get);
+            var request = new RestRequest(BaseUrl + "/api/building/" + siteId.ToString(), Method.Get);
             request.AddHeader("Authorization", "Bearer " + token);
 
             var response = await client.ExecuteAsync(request);
@@ -534,7 +540,7 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                await ResignIn();
+                if (!await ResignIn()) return null;
                 token = Preferences.Get("token", "");
                 return await GetBuildingStates(token, siteId);
             }
@@ -542,32 +548,41 @@ namespace EvveLin.Services
             return null;
         }
         
-        public static async Task ResignIn()
+        /// <summary>
+        /// Signs in again with the saved email, business and password. Returns true when a new
+        /// token is stored; otherwise the member has been sent to the page that asks for what is
+        /// missing.
+        /// </summary>
+        public static async Task<bool> ResignIn()
         {
             string email = Preferences.Get("email", "");
             if (email.Equals(""))
             {
                 Preferences.Clear();
                 Application.Current.MainPage = new NavigationPage(new AddEmailPage());
+                return false;
             }
 
             int businessId = Preferences.Get("businessId", 0);
             if (businessId == 0)
             {
-                Preferences.Remove("password");
+                SecureStorage.Default.Remove("password");
                 Preferences.Remove("token");
                 Application.Current.MainPage = new NavigationPage(new SelectBusinessPage());
+                return false;
             }
 
-            string password = Preferences.Get("password", "");
+            // LoginPage keeps the remembered password in SecureStorage.
+            string password = await SecureStorage.Default.GetAsync("password") ?? "";
             if (password.Equals(""))
             {
                 Preferences.Remove("token");
                 Application.Current.MainPage = new NavigationPage(new LoginPage());
+                return false;
             }
 
             var client = new RestClient();
-            var request = new RestRequest("https://backend.example/token", Method.Post);
+            var request = new RestRequest(BaseUrl + "/token", Method.Post);
             request.AddHeader("ContentType", "application/x-www-form-urlencoded");
             request.AddHeader("Content-Type", "text/plain");
 
@@ -582,12 +597,14 @@ namespace EvveLin.Services
                 string token = responseObj.access_token;
                 StaticData.token = token;
                 Preferences.Set("token", token);
+                return true;
             }
             else
             {
                 Preferences.Clear();
                 Application.Current.MainPage = new NavigationPage(new AddEmailPage());
             }
+            return false;
         }
     }
 }

@@ -65,5 +65,10 @@ namespace EvveLin.Services
                 });
             }
         }
+
+        static Task<Location?> GetLocationAsync(GeolocationRequest request)
+        {
+            return Geolocation.Default.GetLocationAsync(request);
+        }
     }
 }

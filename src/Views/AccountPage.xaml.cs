@@ -77,6 +77,7 @@ public partial class AccountPage : ContentPage
             // afterwards, which keeps the device's app identifier through sign-out.
             string appId = Preferences.Get("appId", "");
             Preferences.Clear();
+            SecureStorage.Default.Remove("password");
             Preferences.Set("appId", appId); // Retain appId
             Application.Current.MainPage = new NavigationPage(new AddEmailPage());
 
@@ -92,6 +93,7 @@ public partial class AccountPage : ContentPage
         {
             string appId = Preferences.Get("appId", "");
             Preferences.Clear();
+            SecureStorage.Default.Remove("password");
             Preferences.Set("appId", appId); // Retain appId
             Application.Current.MainPage = new NavigationPage(new AddEmailPage());
 

@@ -13,6 +13,8 @@ namespace EvveLin.Views;
 public partial class LocationsPage : ContentPage
 {
     SitesViewModel _viewModel;
+    public LocationsPage() : this("") { }
+
 	public LocationsPage(string args)
 	{
         

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using BarcodeScanning;
-using CommunityToolkit.Maui.Alerts;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Graphics;
@@ -274,6 +273,7 @@ namespace EvveLin.Views
                                 await _messageService.ShowErrorAsync("Device could not be updated");
                                 await Shell.Current.GoToAsync("//HomePage");
                             }
+                            return;
                         }
                         else if (qrtype.QrType.Equals("record"))
                         {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using EvveLin.Services;
 using EvveLin.Models;
-using CommunityToolkit.Maui.Views;
 using static Microsoft.Maui.ApplicationModel.Permissions;
 using Plugin.Maui.Biometric;
 using Microsoft.Maui.Storage;
