@@ -22,9 +22,9 @@ namespace EvveLin
             if (!Preferences.ContainsKey("email") || !Preferences.ContainsKey("token") || !Preferences.ContainsKey("businessId")
                 || Preferences.Get("email", "") == "" || Preferences.Get("token", "") == "" || Preferences.Get("businessId", 0) == 0)
             {
-                Application.Current.MainPage = new NavigationPage(new AddEmailPage());
-                // Returning before InitializeComponent leaves this shell unbuilt, because the main
-                // page has already been replaced.
+                // The caller sets this shell as the main page when the constructor returns, so email
+                // entry replaces it afterwards; returning before InitializeComponent leaves it unbuilt.
+                Dispatcher.Dispatch(() => Application.Current.MainPage = new NavigationPage(new AddEmailPage()));
                 return;
             }
 

@@ -2,9 +2,7 @@
 // layer that the app needs. It starts the app as MainApplication does, through
 // MauiProgram.CreateMauiApp(), gives it a main thread, storage, a position, a camera and the
 // permission prompts of a user who allows, and takes taps as typed commands (Do).
-using System.Diagnostics;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using BarcodeScanning;
 using HarmonyLib;
 using Microsoft.Maui.Controls.Internals;
@@ -41,7 +39,6 @@ public sealed class Phone : IDisposable
         Call(typeof(MainThread), "SetCustomImplementation", new Func<bool>(() => !Loop.IsDispatchRequired), new Action<Action>(a => Loop.Dispatch(a)));
         DependencyService.Register<IFontNamedSizeService, PhoneFontSizes>();
         AllowPermissions();
-        RuntimeHelpers.RunClassConstructor(typeof(Requests).TypeHandle);
         EvveLin.Services.Communications.BaseUrl = backend;
         Loop.Crashed += e => Print($"!! crash: {e.GetType().Name}: {e.Message}");
         Loop.Ran += Watch;
@@ -320,37 +317,19 @@ public sealed class Phone : IDisposable
         throw new TimeoutException($"the phone never printed \"{text}\"; it printed:\n{string.Join('\n', Output)}");
     }
 
-    /// <summary>Waits until no request is on its way and the loop has been idle for the given time.</summary>
-    public void Settle(int milliseconds = 300)
+    /// <summary>
+    /// Waits until the app has settled: the loop has been idle for the given time and none of the
+    /// app's async handlers is still running, or the loop has been idle for two seconds (a handler
+    /// waiting for an answer).
+    /// </summary>
+    public void Settle(int milliseconds = 150)
     {
-        Thread.Sleep(milliseconds);
-        while (Requests.InFlight > 0 || Loop.Pending > 0 || (DateTime.Now - Loop.LastRun).TotalMilliseconds < milliseconds)
-            Thread.Sleep(20);
-    }
-
-    /// <summary>Counts the app's requests on their way, from HttpClient's diagnostic events.</summary>
-    sealed class Requests : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object?>>
-    {
-        public static int InFlight;
-
-        static Requests() => DiagnosticListener.AllListeners.Subscribe(new Requests());
-
-        public void OnNext(DiagnosticListener listener)
+        for (Thread.Sleep(milliseconds); ; Thread.Sleep(20))
         {
-            if (listener.Name == "HttpHandlerDiagnosticListener")
-                listener.Subscribe(this);
+            var quiet = (DateTime.Now - Loop.LastRun).TotalMilliseconds;
+            if (Loop.Pending == 0 && quiet >= milliseconds && (Loop.Operations == 0 || quiet >= 2000))
+                return;
         }
-
-        public void OnNext(KeyValuePair<string, object?> e)
-        {
-            if (e.Key == "System.Net.Http.HttpRequestOut.Start")
-                Interlocked.Increment(ref InFlight);
-            else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
-                Interlocked.Decrement(ref InFlight);
-        }
-
-        public void OnCompleted() { }
-        public void OnError(Exception error) { }
     }
 
     public void Dispose() => Loop.Stop();

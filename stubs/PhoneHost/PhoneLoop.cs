@@ -15,6 +15,9 @@ public sealed class PhoneLoop : SynchronizationContext, IDispatcher, IDispatcher
     public event Action<Exception>? Crashed;
     public DateTime LastRun { get; private set; } = DateTime.Now;
     public int Pending => queue.Count;
+    int operations;
+    /// <summary>The app's async void handlers that have started on the loop and not yet ended.</summary>
+    public int Operations => operations;
 
     public PhoneLoop()
     {
@@ -68,6 +71,10 @@ public sealed class PhoneLoop : SynchronizationContext, IDispatcher, IDispatcher
     public override void Send(SendOrPostCallback d, object? state) => Invoke(() => { d(state); return 0; });
 
     public override SynchronizationContext CreateCopy() => this;
+
+    public override void OperationStarted() => Interlocked.Increment(ref operations);
+
+    public override void OperationCompleted() => Interlocked.Decrement(ref operations);
 
     /// <summary>Runs f on the loop and waits for its result.</summary>
     public T Invoke<T>(Func<T> f)

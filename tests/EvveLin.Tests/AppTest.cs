@@ -118,6 +118,9 @@ public abstract class AppTest : IDisposable
 
     protected T Find<T>(string name) where T : Element => (T)Phone.Find(name);
 
+    /// <summary>A named element of the page on screen, shown or hidden.</summary>
+    protected T Named<T>(string name) where T : Element => Phone.Loop.Invoke(() => Screen.FindByName<T>(name));
+
     protected Page Screen => Phone.Screen!;
 
     /// <summary>Waits until a condition on the app, read on its main thread, holds.</summary>
