@@ -174,6 +174,7 @@ public sealed class Phone : IDisposable
     void Run(string[] words)
     {
         string Arg(int i) => words.Length > i ? words[i] : throw new ArgumentException($"{words[0]} needs more words");
+        var rest = string.Join(' ', words.Skip(1));
         switch (words[0])
         {
             case "show":
@@ -191,13 +192,12 @@ public sealed class Phone : IDisposable
                 break;
             case "tab":
                 var shell = Window?.Page as Shell ?? throw new InvalidOperationException("no tabs on screen");
-                var item = ShellItems(shell).FirstOrDefault(i => i.Title == string.Join(' ', words.Skip(1)))
-                    ?? throw new InvalidOperationException($"no tab {string.Join(' ', words.Skip(1))}");
+                var item = ShellItems(shell).FirstOrDefault(i => i.Title == rest) ?? throw new InvalidOperationException($"no tab {rest}");
                 ((IShellController)shell).OnFlyoutItemSelected(item);
                 break;
             case "scan":
                 var camera = Views(Screen!).OfType<CameraView>().FirstOrDefault() ?? throw new InvalidOperationException("no camera on screen");
-                if (!camera.See(string.Join(' ', words.Skip(1))))
+                if (!camera.See(rest))
                     Print("(the camera is off)");
                 break;
             case "yes" or "no":
