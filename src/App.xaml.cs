@@ -13,9 +13,11 @@ namespace EvveLin
 
             DependencyService.Register<MockDataStore>();
 
-            // A saved but empty password counts as none, so the user goes back to the email
-            // screen.
-            if (Preferences.ContainsKey("password") && Preferences.Get("password", "") != "")
+            // A password remembered in SecureStorage (where LoginPage keeps it) or in Preferences
+            // opens the sign-in page; a saved but empty one counts as none, so the user goes back to
+            // the email screen.
+            if ((Preferences.ContainsKey("password") && Preferences.Get("password", "") != "")
+                || (SecureStorage.Default.GetAsync("password").Result ?? "") != "")
             {
                 MainPage = new NavigationPage(new LoginPage()) { BarBackgroundColor = Color.FromHex("#F3F3F3") };
             }

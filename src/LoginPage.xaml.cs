@@ -57,7 +57,7 @@ public partial class LoginPage : ContentPage
                     // is shown again.
                     if (token == "")
                     {
-                        Application.Current.MainPage = new AddEmailPage();
+                        Application.Current.MainPage = new NavigationPage(new AddEmailPage());
                     }
                     else
                     {
@@ -243,7 +243,7 @@ public partial class LoginPage : ContentPage
                 var token = Preferences.Get("token", "");
                 if (token == "")
                 {
-                    Application.Current.MainPage = new AddEmailPage();
+                    Application.Current.MainPage = new NavigationPage(new AddEmailPage());
                 }
                 else
                 {

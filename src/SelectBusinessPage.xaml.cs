@@ -24,7 +24,7 @@ public partial class SelectBusinessPage : ContentPage
         // constructor.
         if (emailLabel.Text == "")
         {
-            Application.Current.MainPage = new AddEmailPage();
+            Application.Current.MainPage = new NavigationPage(new AddEmailPage());
         }
     }
 

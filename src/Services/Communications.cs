@@ -559,6 +559,7 @@ namespace EvveLin.Services
             if (email.Equals(""))
             {
                 Preferences.Clear();
+                SecureStorage.Default.Remove("password");
                 Application.Current.MainPage = new NavigationPage(new AddEmailPage());
                 return false;
             }
@@ -602,6 +603,7 @@ namespace EvveLin.Services
             else
             {
                 Preferences.Clear();
+                SecureStorage.Default.Remove("password");
                 Application.Current.MainPage = new NavigationPage(new AddEmailPage());
             }
             return false;

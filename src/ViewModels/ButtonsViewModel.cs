@@ -107,11 +107,11 @@ namespace EvveLin.ViewModels
             {
                 if (Preferences.ContainsKey("email") && Preferences.ContainsKey("businessId") && Preferences.Get("email", "") != "" && Preferences.Get("businessId", 0) != 0)
                 {
-                    App.Current.MainPage = new LoginPage();
+                    App.Current.MainPage = new NavigationPage(new LoginPage());
                 }
                 else
                 {
-                    App.Current.MainPage = new AddEmailPage();
+                    App.Current.MainPage = new NavigationPage(new AddEmailPage());
                 }
             }
             else

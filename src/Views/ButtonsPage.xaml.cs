@@ -123,11 +123,11 @@ namespace EvveLin.Views
             {
                 if (Preferences.ContainsKey("email") && Preferences.ContainsKey("businessId") && Preferences.Get("email", "") != "" && Preferences.Get("businessId", 0) != 0)
                 {
-                    App.Current.MainPage = new LoginPage();
+                    App.Current.MainPage = new NavigationPage(new LoginPage());
                 }
                 else
                 {
-                    App.Current.MainPage = new AddEmailPage();
+                    App.Current.MainPage = new NavigationPage(new AddEmailPage());
                 }
 
             }

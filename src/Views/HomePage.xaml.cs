@@ -500,11 +500,11 @@ public partial class HomePage : ContentPage
         {
             if (Preferences.ContainsKey("email") && Preferences.ContainsKey("businessId") && Preferences.Get("email", "") != "" && Preferences.Get("businessId", 0) != 0)
             {
-                Application.Current.MainPage = new LoginPage();
+                Application.Current.MainPage = new NavigationPage(new LoginPage());
             }
             else
             {
-                Application.Current.MainPage = new AddEmailPage();
+                Application.Current.MainPage = new NavigationPage(new AddEmailPage());
             }
         }
         else

@@ -36,7 +36,7 @@ namespace EvveLin.Views
             if (string.IsNullOrEmpty(_token))
             {
                 _messageService.ShowAsync("You are not logged in");
-                Application.Current.MainPage = new LoginPage();
+                Application.Current.MainPage = new NavigationPage(new LoginPage());
             }
             
             Shell.SetNavBarIsVisible(this, false);
@@ -327,11 +327,11 @@ namespace EvveLin.Views
                         Preferences.Get("email", "")!="" &&
                         Preferences.Get("businessId", 0)!=0)
                     {
-                        Application.Current.MainPage = new LoginPage();
+                        Application.Current.MainPage = new NavigationPage(new LoginPage());
                     }
                     else
                     {
-                        Application.Current.MainPage = new AddEmailPage();
+                        Application.Current.MainPage = new NavigationPage(new AddEmailPage());
                     }
 
                     return;

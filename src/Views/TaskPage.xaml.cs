@@ -16,8 +16,14 @@ public partial class TaskPage : ContentPage
         webView.Source = url;
     }
 
+    /// <summary>
+    /// Closes the page when it was pushed as a modal; as the shell's own page it goes to Home.
+    /// </summary>
     private async void goHome_clicked(object sender, EventArgs e)
     {
-        await Navigation.PopModalAsync();
+        if (Navigation.ModalStack.Contains(this))
+            await Navigation.PopModalAsync();
+        else
+            await Shell.Current.GoToAsync("//HomePage");
     }
 }

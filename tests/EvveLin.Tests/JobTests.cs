@@ -61,9 +61,8 @@ public class JobTests : AppTest
     {
         SignIn(remember: true);
         Restart();
-        Do("tap loginButton", "== SelectBusinessPage");
-        Do("tap loginButton", "== LoginPage");
         Phone.WaitFor("== HomePage");
+        Assert.DoesNotContain("== AddEmailPage", Phone.Output);
         Assert.Equal(AlexPassword, SecureStorage.GetAsync("password").Result);
     }
 
@@ -249,6 +248,8 @@ public class JobTests : AppTest
         Assert.Equal($"https://tasks-api.example/new-task.html?i=300&t={Preferences.Get("token", "")}&b=1", ((UrlWebViewSource)Find<WebView>("webView").Source).Url);
         Do("tap homeButton", "== CreateTask");
         Do("tap homeButton", "== HomePage");
+        Do("tab Task", "== TaskPage");
+        Do("tap homeButton", "== HomePage");
     }
 
     [Fact]
@@ -267,9 +268,22 @@ public class JobTests : AppTest
     {
         SignIn();
         Backend.Restart();
-        Do("tab Open Gate", "== LoginPage");
+        Do("pick accessCollection 0", "== LoginPage");
         Assert.Equal("", Preferences.Get("token", ""));
+        Do("tap backlink", "== SelectBusinessPage");
+        Do("tap loginButton", "== LoginPage");
         Do($"type passwordEntry {AlexPassword}");
         Do("tap loginButton", "== HomePage");
+    }
+
+    [Fact]
+    public void ResignIn_WithARefusedRememberedPasswordStartsAgain()
+    {
+        SignIn(remember: true);
+        SecureStorage.SetAsync("password", "Changed-1").Wait();
+        Backend.Restart();
+        Do("pick accessCollection 0", "== AddEmailPage");
+        Assert.Null(SecureStorage.GetAsync("password").Result);
+        SignIn();
     }
 }

@@ -87,6 +87,7 @@ public class RuleTests : AppTest
         Assert.False(ResignIn());
         Phone.WaitFor("== AddEmailPage", from);
         Assert.False(Preferences.ContainsKey("businessId"));
+        Assert.Null(SecureStorage.GetAsync("password").Result);
     }
 
     [Fact]
