@@ -25,7 +25,7 @@ public partial class AddEmailPage : ContentPage
 		try
 		{
 			// The button stays disabled during the lookup so a second tap cannot start a parallel
-			// request; every failure path re-enables it.
+			// request; every path re-enables it once the lookup ends.
 			loginButton.IsEnabled = false;
             loginButton.Text = "Logging in...";
 
@@ -48,6 +48,9 @@ public partial class AddEmailPage : ContentPage
 					Preferences.Set("email", emailEntry.Text.Replace(" ", ""));
 
 					await Navigation.PushAsync(new SelectBusinessPage());
+                    loginButton.IsEnabled = true;
+                    loginButton.BackgroundColor = Color.FromArgb("#303030");
+                    loginButton.Text = "Login";
 				}
 				else
 				{

@@ -122,11 +122,11 @@ public partial class LoginPage : ContentPage
             loginButton.Text = "Logging in...";
             forgotpasslink.IsVisible = false;
             // The button spans both columns while the reset link is hidden, and is moved back once
-            // login succeeds.
+            // the attempt ends.
             Grid.SetColumn(loginButton, 0);
             Grid.SetColumnSpan(loginButton, 2);
             loginButton.HorizontalOptions = LayoutOptions.Center;
-            var client = new RestClient();
+            using var client = new RestClient();
             var request = new RestRequest(Communications.BaseUrl + "/token", Method.Post);
             request.AddHeader("ContentType", "application/x-www-form-urlencoded");
             request.AddHeader("Content-Type", "text/plain");
@@ -194,6 +194,9 @@ public partial class LoginPage : ContentPage
                 loginButton.IsEnabled = true;
                 loginButton.BackgroundColor = Color.FromArgb("#303030");
                 loginButton.Text = "Login";
+                forgotpasslink.IsVisible = true;
+                Grid.SetColumn(loginButton, 1);
+                Grid.SetColumnSpan(loginButton, 1);
                 // Failure bodies are expected to be JSON with error_description; anything else
                 // throws and is shown by the catch.
                 var result = JsonConvert.DeserializeObject<dynamic>(response.Content);
@@ -204,6 +207,11 @@ public partial class LoginPage : ContentPage
         }
         catch (Exception ex)
         {
+            loginButton.IsEnabled = true;
+            loginButton.Text = "Login";
+            forgotpasslink.IsVisible = true;
+            Grid.SetColumn(loginButton, 1);
+            Grid.SetColumnSpan(loginButton, 1);
             await DisplayAlert("Error", ex.Message, "OK");
         }
     }
@@ -222,8 +230,7 @@ public partial class LoginPage : ContentPage
     }
 
     /// <summary>
-    /// A failed or cancelled prompt leaves the page as it is, with the biometric button still
-    /// disabled.
+    /// A failed or cancelled prompt swaps the biometric button for the password login button.
     /// </summary>
     async Task DoBioMetricLogin()
     {
@@ -251,6 +258,12 @@ public partial class LoginPage : ContentPage
                     await Communications.getBranding(token);
                     Application.Current.MainPage = new AppShell();
                 }
+            }
+            else
+            {
+                biometricLoginButton.IsVisible = false;
+                loginButton.IsVisible = true;
+                loginButton.Text = "Login";
             }
         }
         else

@@ -18,9 +18,9 @@ namespace EvveLin.Services
         /// </summary>
         public static string BaseUrl { get; set; } = "https://backend.example";
 
-        public static async Task<bool> getSites(string token)
+        public static async Task<bool> getSites(string token, bool resignedIn = false)
         {
-            var client = new RestClient();
+            using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/api/sites", Method.Get);
 
             request.AddHeader("Authorization", "Bearer " + token);
@@ -41,17 +41,17 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                if (!await ResignIn()) return false;
+                if (resignedIn || !await ResignIn()) return false;
                 token = Preferences.Get("token", "");
-                return await getSites(token);
+                return await getSites(token, true);
             }
 
             return false;
         }
 
-        public static async Task<bool?> getButtons(string token, int siteId)
+        public static async Task<bool?> getButtons(string token, int siteId, bool resignedIn = false)
         {
-            var client = new RestClient();
+            using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/api/buttons", Method.Post);
             request.AddHeader("Content-Type", "application/json");
             request.AddHeader("Authorization", "Bearer " + token);
@@ -76,21 +76,21 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                if (!await ResignIn()) return false;
+                if (resignedIn || !await ResignIn()) return false;
                 token = Preferences.Get("token", "");
-                return await getButtons(token, siteId);
+                return await getButtons(token, siteId, true);
             }
             return false;
         }
 
-        public static async Task<KeyValuePair<bool, dynamic>> openGate(string token, int buttonId, double latitude = 0, double longitude = 0)
+        public static async Task<KeyValuePair<bool, dynamic>> openGate(string token, int buttonId, double latitude = 0, double longitude = 0, bool resignedIn = false)
         {
-            var client = new RestClient();
+            using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/api/button", Method.Post);
             request.AddHeader("Authorization", "Bearer " + token);
             request.AddHeader("Content-Type", "application/json");
             string guid = Preferences.Get("guid", "");
-            var body = "{ \"buttonId\": " + buttonId + ", \"memberLat\": " + latitude + ", \"memberLng\": " + longitude + ", \"guid\": " + JsonConvert.ToString(guid) + " }";
+            var body = "{ \"buttonId\": " + buttonId + ", \"memberLat\": " + JsonConvert.ToString(latitude) + ", \"memberLng\": " + JsonConvert.ToString(longitude) + ", \"guid\": " + JsonConvert.ToString(guid) + " }";
             request.AddStringBody(body, DataFormat.Json);
 
             var response = await client.ExecuteAsync(request);
@@ -101,20 +101,20 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                if (!await ResignIn()) return new KeyValuePair<bool, dynamic>(false, null);
+                if (resignedIn || !await ResignIn()) return new KeyValuePair<bool, dynamic>(false, null);
                 token = Preferences.Get("token", "");
-                return await openGate(token, buttonId, latitude, longitude);
+                return await openGate(token, buttonId, latitude, longitude, true);
             }
             dynamic responseObj = JsonConvert.DeserializeObject<dynamic>(response.Content);
             return new KeyValuePair<bool, dynamic>(true, responseObj);
         }
 
-        public static async Task<KeyValuePair<bool, dynamic>> qrAccessRequest(string token, string tile, double latitude = 0, double longitude = 0)
+        public static async Task<KeyValuePair<bool, dynamic>> qrAccessRequest(string token, string tile, double latitude = 0, double longitude = 0, bool resignedIn = false)
         {
-            var client = new RestClient();
+            using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/api/scan", Method.Post);
             string guid = Preferences.Get("guid", "");
-            var body = "{ \"tileQr\": " + JsonConvert.ToString(tile) + ", \"memberLat\": " + latitude + ", \"memberLng\": " + longitude + ", \"guid\": " + JsonConvert.ToString(guid) + " }";
+            var body = "{ \"tileQr\": " + JsonConvert.ToString(tile) + ", \"memberLat\": " + JsonConvert.ToString(latitude) + ", \"memberLng\": " + JsonConvert.ToString(longitude) + ", \"guid\": " + JsonConvert.ToString(guid) + " }";
             request.AddStringBody(body, DataFormat.Json);
             request.AddHeader("Authorization", "Bearer " + token);
             request.AddHeader("Content-Type", "application/json");
@@ -127,17 +127,17 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                if (!await ResignIn()) return new KeyValuePair<bool, dynamic>(false, null);
+                if (resignedIn || !await ResignIn()) return new KeyValuePair<bool, dynamic>(false, null);
                 token = Preferences.Get("token", "");
-                return await qrAccessRequest(token, tile, latitude, longitude);
+                return await qrAccessRequest(token, tile, latitude, longitude, true);
             }
             dynamic responseObj = JsonConvert.DeserializeObject<dynamic>(response.Content);
             return new KeyValuePair<bool, dynamic>(true, responseObj);
         }
 
-        public static async Task getBranding(string token)
+        public static async Task getBranding(string token, bool resignedIn = false)
         {
-            var client = new RestClient();
+            using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/api/brand", Method.Get);
             request.AddHeader("Authorization", "Bearer " + token);
 
@@ -180,9 +180,9 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                if (!await ResignIn()) return;
+                if (resignedIn || !await ResignIn()) return;
                 token = Preferences.Get("token", "");
-                await getBranding(token);
+                await getBranding(token, true);
                 return;
             }
 
@@ -195,9 +195,9 @@ namespace EvveLin.Services
             Branding.button_font_color = Preferences.Get("button_font_color", "#FFFFFF");
         }
 
-        public static async Task<bool> getBusinesses(string email)
+        public static async Task<bool> getBusinesses(string email, bool resignedIn = false)
         {
-            var client = new RestClient();
+            using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/api/businesses", Method.Post);
             request.AddHeader("Content-Type", "application/json");
             var body = " { \"email\": " + JsonConvert.ToString(email) + ",\"client_secret\":\"<CLIENT_SECRET>\" }";
@@ -225,15 +225,15 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                if (!await ResignIn()) return false;
-                return await getBusinesses(email);
+                if (resignedIn || !await ResignIn()) return false;
+                return await getBusinesses(email, true);
             }
             else
                 return false;
         }
-        public static async Task<System.Collections.Generic.List<Models.Reminder>> GetReminders(string token, int siteId)
+        public static async Task<System.Collections.Generic.List<Models.Reminder>> GetReminders(string token, int siteId, bool resignedIn = false)
         {
-            var client = new RestClient();
+            using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/api/reminders", Method.Post);
             request.AddHeader("Content-Type", "application/json");
             request.AddHeader("Authorization", "Bearer " + token);
@@ -256,16 +256,16 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                if (!await ResignIn()) return null;
+                if (resignedIn || !await ResignIn()) return null;
                 token = Preferences.Get("token", "");
-                return await GetReminders(token, siteId);
+                return await GetReminders(token, siteId, true);
             }
             return null;
         }
 
-        public static async Task<QRType> GetQRType(string token, string qrcode, string appid)
+        public static async Task<QRType> GetQRType(string token, string qrcode, string appid, bool resignedIn = false)
         {
-            var client = new RestClient();
+            using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/api/qrtype", Method.Post);
             request.AddHeader("Authorization", "Bearer " + token);
             string body = " { \"qr\": " + JsonConvert.ToString(qrcode) + ", \"device_key\":" + JsonConvert.ToString(appid) + "}";
@@ -279,16 +279,16 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                if (!await ResignIn()) return null;
+                if (resignedIn || !await ResignIn()) return null;
                 token = Preferences.Get("token", "");
-                return await GetQRType(token, qrcode, appid);
+                return await GetQRType(token, qrcode, appid, true);
             }
             return null;
         }
 
         public static async Task<bool> RefreshDevice(string token, string qrcode)
         {
-            var client = new RestClient();
+            using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/api/refreshdevicekey", Method.Post);
             request.AddHeader("Authorization", "Bearer " + token);
             string body = " { \"qr\": " + JsonConvert.ToString(qrcode) + "}";
@@ -298,9 +298,9 @@ namespace EvveLin.Services
             return response.StatusCode == HttpStatusCode.OK;
         }
 
-        public static async Task<Member> GetMember(string token)
+        public static async Task<Member> GetMember(string token, bool resignedIn = false)
         {
-            var client = new RestClient();
+            using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/api/member", Method.Get);
             request.AddHeader("Authorization", "Bearer " + token);
 
@@ -313,16 +313,16 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                if (!await ResignIn()) return null;
+                if (resignedIn || !await ResignIn()) return null;
                 token = Preferences.Get("token", "");
-                return await GetMember(token);
+                return await GetMember(token, true);
             }
             return null;
         }
 
-        public static async Task<System.Collections.Generic.List<DalvetecTask>> GetSiteTasks(string token, int siteId)
+        public static async Task<System.Collections.Generic.List<DalvetecTask>> GetSiteTasks(string token, int siteId, bool resignedIn = false)
         {
-            var client = new RestClient();
+            using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/api/tasks", Method.Post);
             request.AddHeader("Content-Type", "application/json");
             request.AddHeader("Authorization", "Bearer " + token);
@@ -339,17 +339,17 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                if (!await ResignIn()) return null;
+                if (resignedIn || !await ResignIn()) return null;
                 token = Preferences.Get("token", "");
-                return await GetSiteTasks(token, siteId);
+                return await GetSiteTasks(token, siteId, true);
             }
 
             return null;
         }
 
-        public static async Task<System.Collections.Generic.List<DalvetecTask>> GetMyTasks(string token)
+        public static async Task<System.Collections.Generic.List<DalvetecTask>> GetMyTasks(string token, bool resignedIn = false)
         {
-            var client = new RestClient();
+            using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/api/MyTasks", Method.Get);
             request.AddHeader("Authorization", "Bearer " + token);
 
@@ -362,17 +362,17 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                if (!await ResignIn()) return null;
+                if (resignedIn || !await ResignIn()) return null;
                 token = Preferences.Get("token", "");
-                return await GetMyTasks(token);
+                return await GetMyTasks(token, true);
             }
 
             return null;
         }
 
-        public static async Task<System.Collections.Generic.List<Accesses>> GetRecentAccesses(string token)
+        public static async Task<System.Collections.Generic.List<Accesses>> GetRecentAccesses(string token, bool resignedIn = false)
         {
-            var client = new RestClient();
+            using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/api/accesses", Method.Get);
             request.AddHeader("Authorization", "Bearer " + token);
 
@@ -385,9 +385,9 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                if (!await ResignIn()) return null;
+                if (resignedIn || !await ResignIn()) return null;
                 token = Preferences.Get("token", "");
-                return await GetRecentAccesses(token);
+                return await GetRecentAccesses(token, true);
             }
 
             return null;
@@ -395,7 +395,7 @@ namespace EvveLin.Services
 
         public static async Task ForgotPassword(string email, int businessId)
         {
-            var client = new RestClient();
+            using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/api/forgotpassword", Method.Post);
             request.AddHeader("Content-Type", "application/json");
             var body = " { \"email\": " + JsonConvert.ToString(email) + ",\"businessId\":" + businessId + " }";
@@ -406,7 +406,7 @@ namespace EvveLin.Services
 
         public static async Task<KeyValuePair<bool, string>> RenewPassword(string token, string oldpass, string newpass, string confirmpass)
         {
-            var client = new RestClient();
+            using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/api/Account/ChangePassword", Method.Post);
             request.AddHeader("Content-Type", "application/json");
             request.AddHeader("Authorization", "Bearer " + token);
@@ -421,13 +421,13 @@ namespace EvveLin.Services
             }
 
             dynamic responseObj = JsonConvert.DeserializeObject<dynamic>(response.Content);
-            string error = responseObj["ModelState"][""][0].ToString();
+            string error = responseObj?["ModelState"]?[""]?[0]?.ToString() ?? "Could not change the password, please try again later.";
             return new KeyValuePair<bool, string>(false, error);
         }
 
-        public static async Task<System.Collections.Generic.List<TaskTemplate>> GetTaskTemplates(string token)
+        public static async Task<System.Collections.Generic.List<TaskTemplate>> GetTaskTemplates(string token, bool resignedIn = false)
         {
-            var client = new RestClient();
+            using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/api/tasktemplates", Method.Get);
             request.AddHeader("Authorization", "Bearer " + token);
 
@@ -440,17 +440,17 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                if (!await ResignIn()) return null;
+                if (resignedIn || !await ResignIn()) return null;
                 token = Preferences.Get("token", "");
-                return await GetTaskTemplates(token);
+                return await GetTaskTemplates(token, true);
             }
 
             return null;
         }
 
-        public static async Task<System.Collections.Generic.List<TaskTemplateSchedule>> GetTaskTemplateSchedules(string token, int taskTemplate)
+        public static async Task<System.Collections.Generic.List<TaskTemplateSchedule>> GetTaskTemplateSchedules(string token, int taskTemplate, bool resignedIn = false)
         {
-            var client = new RestClient();
+            using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/api/tasktemplateschedules", Method.Post);
             request.AddHeader("Authorization", "Bearer " + token);
             string body = " { \"taskTemplateId\": \"" + taskTemplate.ToString() + "\" }";
@@ -466,16 +466,16 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                if (!await ResignIn()) return null;
+                if (resignedIn || !await ResignIn()) return null;
                 token = Preferences.Get("token", "");
-                return await GetTaskTemplateSchedules(token, taskTemplate);
+                return await GetTaskTemplateSchedules(token, taskTemplate, true);
             }
             return null;
         }
 
-        public static async Task<KeyValuePair<bool, string>> CreateTaskType(string token, int siteId, int taskTemplateId, string qr, string name, double latitude, double longitude, System.Collections.Generic.List<int> scheduleIds, System.Collections.Generic.List<int> employeeGroupIds)
+        public static async Task<KeyValuePair<bool, string>> CreateTaskType(string token, int siteId, int taskTemplateId, string qr, string name, double latitude, double longitude, System.Collections.Generic.List<int> scheduleIds, System.Collections.Generic.List<int> employeeGroupIds, bool resignedIn = false)
         {
-            var client = new RestClient();
+            using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/api/tasktype", Method.Post);
             request.AddHeader("Authorization", "Bearer " + token);
             CreateTaskType task = new CreateTaskType(siteId, taskTemplateId, qr, name, latitude, longitude, scheduleIds, employeeGroupIds);
@@ -495,16 +495,16 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                if (!await ResignIn()) return new KeyValuePair<bool, string>(false, "Could not add the task, please try again later.");
+                if (resignedIn || !await ResignIn()) return new KeyValuePair<bool, string>(false, "Could not add the task, please try again later.");
                 token = Preferences.Get("token", "");
-                return await CreateTaskType(token, siteId, taskTemplateId, qr, name, latitude, longitude, scheduleIds, employeeGroupIds);
+                return await CreateTaskType(token, siteId, taskTemplateId, qr, name, latitude, longitude, scheduleIds, employeeGroupIds, true);
             }
             return new KeyValuePair<bool, string>(false, "Could not add the task, please try again later.");
         }
 
-        public static async Task<System.Collections.Generic.List<TaskTypes>> GetTaskTypes(string token, int siteId)
+        public static async Task<System.Collections.Generic.List<TaskTypes>> GetTaskTypes(string token, int siteId, bool resignedIn = false)
         {
-            var client = new RestClient();
+            using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/api/tasktypes", Method.Post);
             request.AddHeader("Authorization", "Bearer " + token);
             string body = " { \"siteId\": \"" + siteId.ToString() + "\" }";
@@ -519,16 +519,16 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                if (!await ResignIn()) return null;
+                if (resignedIn || !await ResignIn()) return null;
                 token = Preferences.Get("token", "");
-                return await GetTaskTypes(token, siteId);
+                return await GetTaskTypes(token, siteId, true);
             }
             return null;
         }
 
-        public static async Task<BuildingStates> GetBuildingStates(string token, int siteId)
+        public static async Task<BuildingStates> GetBuildingStates(string token, int siteId, bool resignedIn = false)
         {
-            var client = new RestClient();
+            using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/api/building/" + siteId.ToString(), Method.Get);
             request.AddHeader("Authorization", "Bearer " + token);
 
@@ -540,9 +540,9 @@ namespace EvveLin.Services
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                if (!await ResignIn()) return null;
+                if (resignedIn || !await ResignIn()) return null;
                 token = Preferences.Get("token", "");
-                return await GetBuildingStates(token, siteId);
+                return await GetBuildingStates(token, siteId, true);
             }
 
             return null;
@@ -582,7 +582,7 @@ namespace EvveLin.Services
                 return false;
             }
 
-            var client = new RestClient();
+            using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/token", Method.Post);
             request.AddHeader("ContentType", "application/x-www-form-urlencoded");
             request.AddHeader("Content-Type", "text/plain");

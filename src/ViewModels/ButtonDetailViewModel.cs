@@ -25,7 +25,7 @@ namespace EvveLin.ViewModels
         {
             get => buttonId;
             // No SetProperty here, so ButtonId raises no change notification; the load below sets
-            // it again to the loaded button's id.
+            // only the field, so it starts no second load.
             set
             {
                 buttonId = value;
@@ -42,7 +42,7 @@ namespace EvveLin.ViewModels
             try
             {
                 var item = await ButtonDataStore.GetItemAsync(itemId);
-                ButtonId = item.buttonId;
+                buttonId = item.buttonId;
                 ButtonName = item.buttonName;
             }
             catch (Exception)

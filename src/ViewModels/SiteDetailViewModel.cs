@@ -26,7 +26,7 @@ namespace EvveLin.ViewModels
         {
             get => siteId;
             // Bypasses SetProperty, so no notification is raised for SiteId itself; LoadItemId
-            // assigns it again with the stored id.
+            // assigns only the field with the stored id, so it starts no second load.
             set
             {
                 siteId = value;
@@ -43,7 +43,7 @@ namespace EvveLin.ViewModels
             try
             {
                 var item = await SiteDataStore.GetItemAsync(itemId);
-                SiteId = item.siteId;
+                siteId = item.siteId;
                 SiteName = item.siteName;
             }
             catch (Exception)

@@ -62,14 +62,16 @@ namespace EvveLin.Views
 
             });
 
-            // These are read again outside the first callback, and this callback may run before
-            // the redirect for siteId 0 completes, so buttons can still be requested with siteId
-            // 0.
+            // These are read again outside the first callback, which this callback may run before;
+            // with siteId 0 that callback redirects to the locations page and no buttons are
+            // requested.
             string token = Preferences.Get("token", "");
             int siteId = Preferences.Get("siteId", 0);
 
             MainThread.BeginInvokeOnMainThread(async () =>
             {
+                if (siteId == 0)
+                    return;
 
                 await Communications.getButtons(token, siteId);
                 // .Result blocks until the store returns, which is done here on the main thread.
@@ -106,9 +108,10 @@ namespace EvveLin.Views
 
 
             // Only the first item is read because the list uses single selection. Clearing the
-            // selection also raises this event with an empty CurrentSelection, so indexing [0]
-            // throws then.
-            Models.Button b = e.CurrentSelection.Cast<Models.Button>().ToList()[0];
+            // selection also raises this event with an empty CurrentSelection, which opens nothing.
+            Models.Button b = e.CurrentSelection.Cast<Models.Button>().FirstOrDefault();
+            if (b == null)
+                return;
 
 
             KeyValuePair<bool, dynamic> authStatus = await Communications.openGate(Preferences.Get("token", ""), b.buttonId, 0, 0);

@@ -34,9 +34,9 @@ public partial class CreateTask : ContentPage
             int siteId = Convert.ToInt32(Preferences.Get("siteId", 0));
             if (siteId == 0)
             {
-                // Navigation does not stop this callback, so the task types are still requested
-                // with siteId 0 afterwards.
+                // No task types are requested for siteId 0.
                 await Shell.Current.GoToAsync($"//LocationsPage");
+                return;
             }
             
             List<TaskTypes> ts = await Communications.GetTaskTypes(token, siteId); 

@@ -240,10 +240,11 @@ public partial class HomePage : ContentPage
                 var buildingStates = await Communications.GetBuildingStates(token, siteId);
 
                 // When the status call fails or returns no states, the whole status panel is
-                // hidden. quickStatusLabel stays as it was in that case.
+                // hidden, with its heading.
                 if (buildingStates == null || buildingStates.States.Count == 0)
                 {
                     quickStatusBorder.IsVisible = false;
+                    quickStatusLabel.IsVisible = false;
                 }
                 else
                 {
@@ -467,8 +468,10 @@ public partial class HomePage : ContentPage
     async void selectReminder_Clicked(object sender, SelectionChangedEventArgs e)
     {
         // Only the first selected reminder is used. An empty selection, for example when the
-        // selection is cleared, throws on the [0] index.
-        var reminder = e.CurrentSelection.Cast<Reminder>().ToList()[0];
+        // selection is cleared, opens nothing.
+        var reminder = e.CurrentSelection.Cast<Reminder>().FirstOrDefault();
+        if (reminder == null)
+            return;
 
         // Reminders that need a scan store their record id in StaticData.recordId for the scan
         // page to use, instead of opening the task form.
@@ -490,7 +493,9 @@ public partial class HomePage : ContentPage
 
     async void selectButton_Clicked(object sender, SelectionChangedEventArgs e)
     {
-        var button = e.CurrentSelection.Cast<Button>().ToList()[0];
+        var button = e.CurrentSelection.Cast<Button>().FirstOrDefault();
+        if (button == null)
+            return;
 
         var response = await Communications.openGate(Preferences.Get("token",""), button.buttonId, 0,0);
 

@@ -73,6 +73,7 @@ namespace EvveLin.Views
                         // there.
                         AppInfo.Current.ShowSettingsUI();
                         await Shell.Current.GoToAsync("//HomePage");
+                        return;
                     }
                 }
 
@@ -86,6 +87,7 @@ namespace EvveLin.Views
                     {
                         await DisplayAlert("Location Permission Required", "Please enable location permission to access the facilities", "OK");
                         await Shell.Current.GoToAsync("//HomePage");
+                        return;
                     }
                 }
 
@@ -231,7 +233,8 @@ namespace EvveLin.Views
                 activityIndicator.IsVisible = true;
             });
 
-            MainThread.BeginInvokeOnMainThread(async () =>
+            // Awaited, so the indicator is hidden below only once the scan has been handled.
+            await MainThread.InvokeOnMainThreadAsync(async () =>
             {
                 if (string.IsNullOrEmpty(tag))
                 {

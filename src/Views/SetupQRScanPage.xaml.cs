@@ -27,9 +27,8 @@ public partial class SetupQRScanPage : ContentPage
                 {
                     await DisplayAlert("Camera Permission Required", "Please enable camera permission to scan the QR code", "OK");
                     AppInfo.Current.ShowSettingsUI();
-                    // Even after a refusal, the site check below still runs once this navigation
-                    // returns.
                     await Shell.Current.GoToAsync("//HomePage");
+                    return;
                 }
             }
             //continue but first check if the user has selected a site
@@ -114,6 +113,8 @@ public partial class SetupQRScanPage : ContentPage
             if (string.IsNullOrEmpty(result))
             {
                 await DisplayAlert("Error", "Invalid QR code", "OK");
+                activityIndicator.IsVisible = false;
+                setupManuallyLink.IsVisible = true;
                 cameraBarcodeReaderView.CameraEnabled = true; // Re-enable camera for another scan attempt
                 return;
             }

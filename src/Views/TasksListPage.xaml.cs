@@ -40,11 +40,13 @@ public partial class TasksListPage : ContentPage
             string bodyFontColor = Preferences.Get("body_font_color", "#000000");
             Resources["bodyFontColor"] = Color.FromArgb(bodyFontColor);
 
-            // A siteId of 0 means no site has been chosen yet.
+            // A siteId of 0 means no site has been chosen yet; the locations page opens instead of
+            // either list.
             int siteId = System.Convert.ToInt32(Preferences.Get("siteId", 0));
-            if (siteId == 0)
+            if (siteId == 0 && type != "open")
             {
                 await Shell.Current.GoToAsync($"//LocationsPage");
+                return;
             }
             if (type == "open")
             {

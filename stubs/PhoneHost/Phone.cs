@@ -101,8 +101,9 @@ public sealed class Phone : IDisposable
             alerts.GetType().GetMethod("Subscribe")!.Invoke(alerts, null);
             root.IsPlatformEnabled = true;
         }
-        // Shell builds a content's page only through its renderer.
-        if (root is Shell { CurrentItem.CurrentItem.CurrentItem: IShellContentController content })
+        // Shell builds a content's page only through its renderer; a page that navigates on as it
+        // appears has the next one built too.
+        for (IShellContentController? built = null; root is Shell { CurrentItem.CurrentItem.CurrentItem: IShellContentController content } && content != built; built = content)
             content.GetOrCreateContent().IsPlatformEnabled = true;
         var page = Screen;
         if (page != shownPage)

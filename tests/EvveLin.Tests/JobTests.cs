@@ -1,4 +1,5 @@
 // One test a job of the app (../shared/NOTES.md), driven through the phone's commands.
+using System.Globalization;
 using EvveLin.Models;
 using EvveLin.Views;
 using Location = Microsoft.Maui.Devices.Sensors.Location;
@@ -23,6 +24,11 @@ public class JobTests : AppTest
         Do($"type emailEntry {Alex}");
         Do("tap loginButton", "== SelectBusinessPage");
         Assert.Equal(["Northfield Estates", "Harbour Works"], Find<Picker>("businesses").Items);
+        // The phone's back button returns to the email page, which can look up again.
+        int from = Phone.Output.Length;
+        Phone.Loop.Invoke(() => Screen.Navigation.PopAsync());
+        Phone.WaitFor("== AddEmailPage", from);
+        Do("tap loginButton", "== SelectBusinessPage");
     }
 
     [Fact]
@@ -49,6 +55,8 @@ public class JobTests : AppTest
         Assert.True(Find<Entry>("passwordEntry").IsPassword);
         Do("type passwordEntry wrong");
         Do("tap loginButton", "[Error] The user name or password is incorrect.");
+        Assert.Equal(1, Grid.GetColumnSpan(Find<Microsoft.Maui.Controls.Button>("loginButton")));
+        Find<Label>("forgotpasslink");
         Do($"type passwordEntry {AlexPassword}");
         Do("tap loginButton", "== LocationsPage");
         Assert.IsType<AppShell>(Phone.Window!.Page);
@@ -111,12 +119,23 @@ public class JobTests : AppTest
         Do("pick ItemsListView 0", "[Success] Gate opened successfully");
         Do("pick ItemsListView 1", "[Error] Barrier is offline");
         Assert.DoesNotContain("[Error] Barrier is offline. Call the site office.", Phone.Output);
+        var gates = Find<CollectionView>("ItemsListView");
+        Phone.Loop.Invoke(() => gates.SelectedItem = null);
+        Phone.Settle();
+        Assert.DoesNotContain(Phone.Output, line => line.StartsWith("!!"));
     }
 
     [Fact]
     public void OpenGate_WithoutGatesGoesHome()
     {
-        SignIn(site: 2);
+        ToSignIn(Alex, 0);
+        Do($"type passwordEntry {AlexPassword}");
+        Do("tap loginButton", "== LocationsPage");
+        Do("tab Open Gate", "== LocationsPage");
+        Phone.Settle(500);
+        Assert.DoesNotContain(Phone.Output, line => line.StartsWith("[No open gate buttons]"));
+        Until(() => Items("ItemsListView").Count == 3);
+        Do("pick ItemsListView 2", "== HomePage");
         Do("tab Open Gate", "[No open gate buttons] No open gate buttons found for this site");
         Phone.WaitFor("== HomePage", Phone.Output.Length - 1);
     }
@@ -146,6 +165,7 @@ public class JobTests : AppTest
         Do("tab Scan QR", "== QRScanScreen");
         Do("scan TILE-10", "[Error] Please check your phone signal and geolocation permission are granted");
         Phone.Geolocation.Position = new Location(51.5, -0.12);
+        Phone.Loop.Invoke(() => CultureInfo.CurrentCulture = new CultureInfo("de-DE"));
         Do("scan TILE-10", "[Success] Access granted");
         Phone.WaitFor("== HomePage", Phone.Output.Length - 1);
         Do("tab Scan QR", "== QRScanScreen");

@@ -91,6 +91,40 @@ public class RuleTests : AppTest
     }
 
     [Fact]
+    public void ResignIn_IsTriedOnceACall()
+    {
+        // A server that signs the member in again but refuses every token.
+        var port = new Uri(Backend.Url).Port;
+        Backend.Dispose();
+        using var server = new System.Net.HttpListener();
+        server.Prefixes.Add($"http://127.0.0.1:{port}/");
+        server.Start();
+        int signIns = 0;
+        Task.Run(async () =>
+        {
+            while (server.IsListening)
+            {
+                var call = await server.GetContextAsync();
+                if (call.Request.Url!.AbsolutePath == "/token")
+                {
+                    signIns++;
+                    call.Response.OutputStream.Write("{\"access_token\":\"refused\"}"u8);
+                }
+                else
+                    call.Response.StatusCode = 401;
+                call.Response.Close();
+            }
+        });
+        Preferences.Set("email", Alex);
+        Preferences.Set("businessId", 1);
+        SecureStorage.SetAsync("password", AlexPassword).Wait();
+        var sites = Phone.Loop.Invoke(() => Communications.getSites("old"));
+        Assert.True(sites.Wait(TimeSpan.FromSeconds(20)));
+        Assert.False(sites.Result);
+        Assert.Equal(1, signIns);
+    }
+
+    [Fact]
     public void Shell_WithoutASignInGoesBackToEmailEntry()
     {
         Preferences.Set("email", Alex);
@@ -112,5 +146,9 @@ public class RuleTests : AppTest
         Do("tap savepasswordLink", "[Empty password] The reenter new password is empty, please reenter the new password");
         Do("type repeatpasswordEntry New-Key22");
         Do("tap savepasswordLink", "[Success] The new password has been set successfully");
+        Do("tab Account", "== AccountPage");
+        Do("type oldpasswordEntry New-Key22", "type newpasswordEntry New-Key33", "type repeatpasswordEntry New-Key33");
+        Backend.Restart();
+        Do("tap savepasswordLink", "[Error] Could not change the password, please try again later.");
     }
 }
