@@ -200,9 +200,9 @@ public partial class LoginPage : ContentPage
                 // Failure bodies are expected to be JSON with error_description; anything else
                 // throws and is shown by the catch.
                 var result = JsonConvert.DeserializeObject<dynamic>(response.Content);
-                string token = result["error_description"];
+                string error = result["error_description"];
 
-                await DisplayAlert("Error", token, "OK");
+                await DisplayAlert("Error", error, "OK");
             }
         }
         catch (Exception ex)

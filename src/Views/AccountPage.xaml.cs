@@ -131,11 +131,11 @@ public partial class AccountPage : ContentPage
             return;
         }
         string token = Preferences.Get("token", "");
-        KeyValuePair<bool, string> success= await Services.Communications.RenewPassword(token, oldPassword, newPassword, confirmPassword);
+        KeyValuePair<bool, string> result = await Services.Communications.RenewPassword(token, oldPassword, newPassword, confirmPassword);
         // The server's message is shown either way; Key picks the title and decides whether the
         // form is cleared.
-        await DisplayAlert(success.Key?"Success":"Error", success.Value, "OK");
-        if (success.Key)
+        await DisplayAlert(result.Key?"Success":"Error", result.Value, "OK");
+        if (result.Key)
         {
             oldpasswordEntry.Text = "";
             newpasswordEntry.Text = "";

@@ -31,23 +31,23 @@ namespace EvveLin.Views
             // Stored values must be hex strings that Color.FromArgb accepts.
             MainThread.BeginInvokeOnMainThread(async () => {
                 
-                // Get backgrodunf color from preferences
-                string backgroundColorStr = Preferences.Get("button_background_color", "#303030");
-                // Set backgrounc color in resources
-                Resources["buttonColor"] = Color.FromArgb(backgroundColorStr);
+                // Get button color from preferences
+                string buttonColorStr = Preferences.Get("button_background_color", "#303030");
+                // Set button color in resources
+                Resources["buttonColor"] = Color.FromArgb(buttonColorStr);
 
                 string buttonFontColorStr = Preferences.Get("button_font_color", "#FFFFFF");
                 Resources["buttonTextColor"] = Color.FromArgb(buttonFontColorStr);
 
-                string backgroundColorStr1 = Preferences.Get("background_color", "#F3F3F3");
-                Resources["backgroundColor"] = Color.FromArgb(backgroundColorStr1);
+                string backgroundColorStr = Preferences.Get("background_color", "#F3F3F3");
+                Resources["backgroundColor"] = Color.FromArgb(backgroundColorStr);
 
 
                 string headerFontColorStr = Preferences.Get("header_font_color", "#303030");
                 Resources["headerFontColor"] = Color.FromArgb(headerFontColorStr);
 
                 // Set status bar color
-                statusBar.StatusBarColor = Color.FromArgb(backgroundColorStr1);
+                statusBar.StatusBarColor = Color.FromArgb(backgroundColorStr);
 
                 string bodyFontColorStr = Preferences.Get("body_font_color", "#000000");
                 Resources["bodyFontColor"] = Color.FromArgb(bodyFontColorStr);

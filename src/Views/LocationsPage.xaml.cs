@@ -42,8 +42,8 @@ public partial class LocationsPage : ContentPage
             await Communications.getSites(token);
             // The store is read only after getSites has completed, so the list reflects that
             // fetch.
-            var responses = SiteDataStore.GetItemsAsync(false).Result.ToList();
-            ItemsListView.ItemsSource = responses;
+            var sites = SiteDataStore.GetItemsAsync(false).Result.ToList();
+            ItemsListView.ItemsSource = sites;
             
 
         });
@@ -53,14 +53,14 @@ public partial class LocationsPage : ContentPage
 
         // The XAML colours are dynamic resources, so replacing these keys restyles the page each
         // time it appears.
-        string background_color = Preferences.Get("button_background_color", "#303030");
-        Resources["buttonColor"] = Color.FromArgb(background_color);
+        string button_color = Preferences.Get("button_background_color", "#303030");
+        Resources["buttonColor"] = Color.FromArgb(button_color);
 
         string font_color = Preferences.Get("button_font_color", "#FFFFFF");
         Resources["buttonTextColor"] = Color.FromArgb(font_color);
 
-        string background_color1 = Preferences.Get("background_color", "#F3F3F3");
-        Resources["backgroundColor"] = Color.FromArgb(background_color1);
+        string background_color = Preferences.Get("background_color", "#F3F3F3");
+        Resources["backgroundColor"] = Color.FromArgb(background_color);
 
         string header_color = Preferences.Get("header_font_color", "#303030");
         Resources["headerFontColor"] = Color.FromArgb(header_color);
@@ -93,12 +93,12 @@ public partial class LocationsPage : ContentPage
 
         // Selection is single, so only the first selected item is used; an empty selection throws
         // here.
-        var data_transferred = (Site)e.CurrentSelection.Cast<Site>().ToList()[0];
+        var site = (Site)e.CurrentSelection.Cast<Site>().ToList()[0];
 
         
 
-        Preferences.Set("siteId", data_transferred.siteId);
-        Preferences.Set("siteName", data_transferred.siteName);
+        Preferences.Set("siteId", site.siteId);
+        Preferences.Set("siteName", site.siteName);
         // Replacing MainPage builds a fresh shell.
         Application.Current.MainPage = new AppShell();
     }

@@ -317,11 +317,11 @@ namespace EvveLin.Views
 
                 }
                 // Leave this method in the end so we don't perform facility check if qr code fails
-                var accessToken = await Communications.qrAccessRequest(_token, tag, location.Item1, location.Item2);
+                var accessResponse = await Communications.qrAccessRequest(_token, tag, location.Item1, location.Item2);
 
                 // A false Key does not show an error. It replaces the main page with a login flow,
                 // so the scan ends here.
-                if (!accessToken.Key)
+                if (!accessResponse.Key)
                 {
 
                     // A check for offline api users
@@ -340,7 +340,7 @@ namespace EvveLin.Views
                     return;
                 }
 
-                var success = accessToken.Value;
+                var success = accessResponse.Value;
                 if (Convert.ToBoolean(success["success"]))
                 {
                     await _messageService.ShowSuccessAsync("Access granted");
@@ -350,7 +350,7 @@ namespace EvveLin.Views
                 {
                     // Only the text before the first period is shown. For example, "Outside the
                     // site area. Move closer" becomes "Outside the site area".
-                    string? error = accessToken.Value["error_message"].ToString().Split('.')[0];
+                    string? error = accessResponse.Value["error_message"].ToString().Split('.')[0];
                     await _messageService.ShowErrorAsync(error);
 
                     cameraBarcodeReaderView.CameraEnabled = true;
