@@ -31,7 +31,7 @@ namespace EvveLin.Services
             if (response.StatusCode == HttpStatusCode.OK)
             {
                 string res = response.Content;
-                var sites = JsonConvert.DeserializeObject<System.Collections.Generic.List<Site>>(res);
+                var sites = JsonConvert.DeserializeObject<List<Site>>(res);
                 await SiteDataStore.ClearItems(false);
                 foreach (var x in sites)
                 {
@@ -62,7 +62,7 @@ namespace EvveLin.Services
 
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                var responseObj = JsonConvert.DeserializeObject<System.Collections.Generic.List<Models.Button>>(response.Content);
+                var responseObj = JsonConvert.DeserializeObject<List<Models.Button>>(response.Content);
                 ButtonDataStore.ClearItems();
                 foreach (var x in responseObj)
                 {
@@ -208,7 +208,7 @@ namespace EvveLin.Services
                 dynamic responseObj = JsonConvert.DeserializeObject<dynamic>(response.Content);
                 if (responseObj != null && responseObj.success == true)
                 {
-                    StaticData.businesses = new System.Collections.Generic.List<Business>();
+                    StaticData.businesses = new List<Business>();
                     if (responseObj.businesses.Count <= 0)
                         return false;
                     foreach (dynamic business in responseObj.businesses)
@@ -231,7 +231,7 @@ namespace EvveLin.Services
             else
                 return false;
         }
-        public static async Task<System.Collections.Generic.List<Models.Reminder>> GetReminders(string token, int siteId, bool resignedIn = false)
+        public static async Task<List<Models.Reminder>> GetReminders(string token, int siteId, bool resignedIn = false)
         {
             using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/api/reminders", Method.Post);
@@ -243,7 +243,7 @@ namespace EvveLin.Services
             var response = await client.ExecuteAsync(request);
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                System.Collections.Generic.List<Models.Reminder> responseObj = JsonConvert.DeserializeObject<System.Collections.Generic.List<Models.Reminder>>(response.Content);
+                List<Models.Reminder> responseObj = JsonConvert.DeserializeObject<List<Models.Reminder>>(response.Content);
                 await ReminderDataStore.ClearAsync();
                 if (responseObj.Count > 0)
                 {
@@ -320,7 +320,7 @@ namespace EvveLin.Services
             return null;
         }
 
-        public static async Task<System.Collections.Generic.List<DalvetecTask>> GetSiteTasks(string token, int siteId, bool resignedIn = false)
+        public static async Task<List<DalvetecTask>> GetSiteTasks(string token, int siteId, bool resignedIn = false)
         {
             using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/api/tasks", Method.Post);
@@ -334,7 +334,7 @@ namespace EvveLin.Services
 
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                var responseObj = JsonConvert.DeserializeObject<System.Collections.Generic.List<DalvetecTask>>(response.Content);
+                var responseObj = JsonConvert.DeserializeObject<List<DalvetecTask>>(response.Content);
                 return responseObj;
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
@@ -347,7 +347,7 @@ namespace EvveLin.Services
             return null;
         }
 
-        public static async Task<System.Collections.Generic.List<DalvetecTask>> GetMyTasks(string token, bool resignedIn = false)
+        public static async Task<List<DalvetecTask>> GetMyTasks(string token, bool resignedIn = false)
         {
             using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/api/MyTasks", Method.Get);
@@ -357,7 +357,7 @@ namespace EvveLin.Services
 
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                var responseObj = JsonConvert.DeserializeObject<System.Collections.Generic.List<DalvetecTask>>(response.Content);
+                var responseObj = JsonConvert.DeserializeObject<List<DalvetecTask>>(response.Content);
                 return responseObj;
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
@@ -370,7 +370,7 @@ namespace EvveLin.Services
             return null;
         }
 
-        public static async Task<System.Collections.Generic.List<Accesses>> GetRecentAccesses(string token, bool resignedIn = false)
+        public static async Task<List<Accesses>> GetRecentAccesses(string token, bool resignedIn = false)
         {
             using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/api/accesses", Method.Get);
@@ -380,7 +380,7 @@ namespace EvveLin.Services
 
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                var responseObj = JsonConvert.DeserializeObject<System.Collections.Generic.List<Accesses>>(response.Content);
+                var responseObj = JsonConvert.DeserializeObject<List<Accesses>>(response.Content);
                 return responseObj;
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
@@ -425,7 +425,7 @@ namespace EvveLin.Services
             return new KeyValuePair<bool, string>(false, error);
         }
 
-        public static async Task<System.Collections.Generic.List<TaskTemplate>> GetTaskTemplates(string token, bool resignedIn = false)
+        public static async Task<List<TaskTemplate>> GetTaskTemplates(string token, bool resignedIn = false)
         {
             using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/api/tasktemplates", Method.Get);
@@ -435,7 +435,7 @@ namespace EvveLin.Services
 
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                var responseObj = JsonConvert.DeserializeObject<System.Collections.Generic.List<TaskTemplate>>(response.Content);
+                var responseObj = JsonConvert.DeserializeObject<List<TaskTemplate>>(response.Content);
                 return responseObj;
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
@@ -448,7 +448,7 @@ namespace EvveLin.Services
             return null;
         }
 
-        public static async Task<System.Collections.Generic.List<TaskTemplateSchedule>> GetTaskTemplateSchedules(string token, int taskTemplate, bool resignedIn = false)
+        public static async Task<List<TaskTemplateSchedule>> GetTaskTemplateSchedules(string token, int taskTemplate, bool resignedIn = false)
         {
             using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/api/tasktemplateschedules", Method.Post);
@@ -461,7 +461,7 @@ namespace EvveLin.Services
 
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                var responseObj = JsonConvert.DeserializeObject<System.Collections.Generic.List<TaskTemplateSchedule>>(response.Content);
+                var responseObj = JsonConvert.DeserializeObject<List<TaskTemplateSchedule>>(response.Content);
                 return responseObj;
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
@@ -473,7 +473,7 @@ namespace EvveLin.Services
             return null;
         }
 
-        public static async Task<KeyValuePair<bool, string>> CreateTaskType(string token, int siteId, int taskTemplateId, string qr, string name, double latitude, double longitude, System.Collections.Generic.List<int> scheduleIds, System.Collections.Generic.List<int> employeeGroupIds, bool resignedIn = false)
+        public static async Task<KeyValuePair<bool, string>> CreateTaskType(string token, int siteId, int taskTemplateId, string qr, string name, double latitude, double longitude, List<int> scheduleIds, List<int> employeeGroupIds, bool resignedIn = false)
         {
             using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/api/tasktype", Method.Post);
@@ -490,7 +490,7 @@ namespace EvveLin.Services
             if (response.StatusCode == HttpStatusCode.BadRequest || response.StatusCode == HttpStatusCode.InternalServerError)
             {
                 dynamic responseObj = JsonConvert.DeserializeObject<dynamic>(response.Content);
-                string message = (Convert.ToString(responseObj["Message"]));
+                string message = Convert.ToString(responseObj["Message"]);
                 return new KeyValuePair<bool, string>(false, message);
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
@@ -502,7 +502,7 @@ namespace EvveLin.Services
             return new KeyValuePair<bool, string>(false, "Could not add the task, please try again later.");
         }
 
-        public static async Task<System.Collections.Generic.List<TaskTypes>> GetTaskTypes(string token, int siteId, bool resignedIn = false)
+        public static async Task<List<TaskTypes>> GetTaskTypes(string token, int siteId, bool resignedIn = false)
         {
             using var client = new RestClient();
             var request = new RestRequest(BaseUrl + "/api/tasktypes", Method.Post);
@@ -514,7 +514,7 @@ namespace EvveLin.Services
 
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                var responseObj = JsonConvert.DeserializeObject<System.Collections.Generic.List<TaskTypes>>(response.Content);
+                var responseObj = JsonConvert.DeserializeObject<List<TaskTypes>>(response.Content);
                 return responseObj;
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)

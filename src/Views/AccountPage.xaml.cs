@@ -49,7 +49,7 @@ public partial class AccountPage : ContentPage
             
             // A siteId of 0, or a missing one, means no site is chosen; the change button then
             // spans both columns in place of the hidden site name.
-            if (Convert.ToInt32(Preferences.Get("siteId", 0)) == 0)
+            if (Preferences.Get("siteId", 0) == 0)
             {
                 changeSiteText.Text = "Select Site";
                 siteName.IsVisible = false;

@@ -52,7 +52,7 @@ namespace EvveLin.Views
                 string bodyFontColorStr = Preferences.Get("body_font_color", "#000000");
                 Resources["bodyFontColor"] = Color.FromArgb(bodyFontColorStr);
 
-                int siteId = Convert.ToInt32(Preferences.Get("siteId", 0));
+                int siteId = Preferences.Get("siteId", 0);
 
                 if (siteId == 0)
                 {

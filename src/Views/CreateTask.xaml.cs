@@ -31,7 +31,7 @@ public partial class CreateTask : ContentPage
         {
             string token = Preferences.Get("token", "");
             // A missing site is stored as 0, which means no location has been chosen yet.
-            int siteId = Convert.ToInt32(Preferences.Get("siteId", 0));
+            int siteId = Preferences.Get("siteId", 0);
             if (siteId == 0)
             {
                 // No task types are requested for siteId 0.
@@ -39,8 +39,7 @@ public partial class CreateTask : ContentPage
                 return;
             }
             
-            List<TaskTypes> ts = await Communications.GetTaskTypes(token, siteId); 
-            tasktypes.ItemsSource = ts;
+            tasktypes.ItemsSource = await Communications.GetTaskTypes(token, siteId);
         });
 
     }

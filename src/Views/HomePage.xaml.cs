@@ -54,7 +54,7 @@ public partial class HomePage : ContentPage
             string strBodyFont = Preferences.Get("body_font_color", "#000000");
             this.Resources["bodyFontColor"] = Color.FromArgb(strBodyFont);
 
-            int siteId = Convert.ToInt32(Preferences.Get("siteId", 0));
+            int siteId = Preferences.Get("siteId", 0);
             string token = Preferences.Get("token", "");
 
             if (StaticData.member == null)
@@ -514,7 +514,7 @@ public partial class HomePage : ContentPage
         }
         else
         {
-            if (Convert.ToBoolean(((dynamic)response.Value)["success"]))
+            if (Convert.ToBoolean(response.Value["success"]))
             {
                 await DisplayAlert("Success", "Gate opened successfully", "OK");
             }
@@ -522,7 +522,7 @@ public partial class HomePage : ContentPage
             {
                 // Only the text before the first full stop of the server's error message is shown
                 // to the user.
-                string message = ((dynamic)response.Value)["error_message"].ToString().Split('.')[0];
+                string message = response.Value["error_message"].ToString().Split('.')[0];
                 await DisplayAlert("Error", message, "OK");
             }
 
@@ -537,7 +537,7 @@ public partial class HomePage : ContentPage
     async void accessStatusBtn_Clicked(object sender, EventArgs e)
     {
         var token = Preferences.Get("token", "");
-        var siteId = Convert.ToInt32(Preferences.Get("siteId", 0));
+        var siteId = Preferences.Get("siteId", 0);
 
         // Each status button fetches the building states again when tapped, so the comment shown
         // reflects the server's current state rather than the state loaded when the page appeared.
@@ -565,7 +565,7 @@ public partial class HomePage : ContentPage
     async void fireStatusBtn_Clicked(object sender, EventArgs e)
     {
         var token = Preferences.Get("token", "");
-        var siteId = Convert.ToInt32(Preferences.Get("siteId", 0));
+        var siteId = Preferences.Get("siteId", 0);
 
         var buildingStates = await Communications.GetBuildingStates(token, siteId);
 
@@ -589,7 +589,7 @@ public partial class HomePage : ContentPage
     async void heatingStatusBtn_Clicked(object sender, EventArgs e)
     {
         var token = Preferences.Get("token", "");
-        var siteId = Convert.ToInt32(Preferences.Get("siteId", 0));
+        var siteId = Preferences.Get("siteId", 0);
 
         var buildingStates = await Communications.GetBuildingStates(token, siteId);
 
@@ -613,7 +613,7 @@ public partial class HomePage : ContentPage
     async void alarmStatusBtn_Clicked(object sender, EventArgs e)
     {
         var token = Preferences.Get("token", "");
-        var siteId = Convert.ToInt32(Preferences.Get("siteId", 0));
+        var siteId = Preferences.Get("siteId", 0);
 
         var buildingStates = await Communications.GetBuildingStates(token, siteId);
 

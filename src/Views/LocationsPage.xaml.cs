@@ -93,7 +93,7 @@ public partial class LocationsPage : ContentPage
 
         // Selection is single, so only the first selected item is used; an empty selection throws
         // here.
-        var site = (Site)e.CurrentSelection.Cast<Site>().ToList()[0];
+        var site = e.CurrentSelection.Cast<Site>().ToList()[0];
 
         
 

@@ -93,7 +93,7 @@ namespace EvveLin.Views
 
                 // A siteId of 0 means no site is selected. Scanning needs a site, so the user is
                 // sent home.
-                if (Convert.ToInt32(Preferences.Get("siteId", 0)) == 0)
+                if (Preferences.Get("siteId", 0) == 0)
                 {
                     await DisplayAlert("No Site selected", "Please select a site first", "OK");
                     await Shell.Current.GoToAsync("//HomePage");
@@ -340,8 +340,7 @@ namespace EvveLin.Views
                     return;
                 }
 
-                var success = accessResponse.Value;
-                if (Convert.ToBoolean(success["success"]))
+                if (Convert.ToBoolean(accessResponse.Value["success"]))
                 {
                     await _messageService.ShowSuccessAsync("Access granted");
                     await Shell.Current.GoToAsync("//HomePage");

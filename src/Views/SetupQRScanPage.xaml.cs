@@ -32,7 +32,7 @@ public partial class SetupQRScanPage : ContentPage
                 }
             }
             //continue but first check if the user has selected a site
-            int siteId = Convert.ToInt32(Preferences.Get("siteId", 0));
+            int siteId = Preferences.Get("siteId", 0);
             // A stored site id of 0 means no site has been chosen yet.
             if (siteId == 0)
             {

@@ -42,7 +42,7 @@ public partial class TasksListPage : ContentPage
 
             // A siteId of 0 means no site has been chosen yet; the locations page opens instead of
             // either list.
-            int siteId = System.Convert.ToInt32(Preferences.Get("siteId", 0));
+            int siteId = Preferences.Get("siteId", 0);
             if (siteId == 0 && type != "open")
             {
                 await Shell.Current.GoToAsync($"//LocationsPage");
